@@ -858,6 +858,10 @@ public class UIScrollViewSystem : MonoBehaviour
     {
         mClipMoveCallBack = lf;
     }
+    public void SetPressCallBack(LuaInterface.LuaFunction lf)
+    {
+        onPress = lf;
+    }
     public void SetCellInvisibleCallBack(LuaInterface.LuaFunction lf)
     {
         mOnCellInvisible = lf;
@@ -1155,6 +1159,11 @@ public class UIScrollViewSystem : MonoBehaviour
     public void DeleteCell(int index)
     {
         RemoveCell(index);
+        mCellCountToSet = mCellList.size;
+        for (int i = index; i < mCellList.size; i++)
+        {
+            mCellList[i].index = i;
+        }
         needRecalCell = true;
         ResetAllFlag();
         needDock = true;

@@ -368,8 +368,8 @@ public class UIScrollViewSystem : MonoBehaviour
             uiCamera.raycastRect.y = Mathf.Max(0, (clipWidgetCorners[0].y - mScreenPanelCorners[0].y) / (mScreenPanelCorners[2].y - mScreenPanelCorners[0].y) * NGUITools.screenSize.y);
             uiCamera.raycastRect.z = Mathf.Max(0, (clipWidgetCorners[2].x - mScreenPanelCorners[0].x) / (mScreenPanelCorners[2].x - mScreenPanelCorners[0].x) * NGUITools.screenSize.x);
             uiCamera.raycastRect.w = Mathf.Max(0, (clipWidgetCorners[2].y - mScreenPanelCorners[0].y) / (mScreenPanelCorners[2].y - mScreenPanelCorners[0].y) * NGUITools.screenSize.y);
+            lastWorldPos = mTrans.position;
         }
-        lastWorldPos = mTrans.position;
     }
     [NonSerialized]
     public float Acceleration = 20f;
@@ -549,12 +549,12 @@ public class UIScrollViewSystem : MonoBehaviour
         {
             moveDistance = cell.position.x - cell.width / 2 + mClipWidget.width / 2 - mClipTrans.localPosition.x;
             float pos = moveDistance + mClipTrans.localPosition.x;
-            if (pos < firstCell.position.x - cell.width / 2 + mClipWidget.width / 2)
+            if (pos < firstCell.position.x - firstCell.width / 2 + mClipWidget.width / 2)
             {
                 MoveToMin(force);
                 return;
             }
-            else if (pos > lastCell.position.x + cell.width / 2 - mClipWidget.width / 2)
+            else if (pos > lastCell.position.x + lastCell.width / 2 - mClipWidget.width / 2)
             {
                 MoveToMax(force);
                 return;
@@ -564,12 +564,12 @@ public class UIScrollViewSystem : MonoBehaviour
         {
             moveDistance = cell.position.y + cell.height / 2 - mClipWidget.height / 2 - mClipTrans.localPosition.y;
             float pos = moveDistance + mClipTrans.localPosition.y;
-            if (pos > firstCell.position.y + cell.height / 2 - mClipWidget.height / 2)
+            if (pos > firstCell.position.y + firstCell.height / 2 - mClipWidget.height / 2)
             {
                 MoveToMin(force);
                 return;
             }
-            else if (pos < lastCell.position.y - cell.height / 2 + mClipWidget.height / 2)
+            else if (pos < lastCell.position.y - lastCell.height / 2 + mClipWidget.height / 2)
             {
                  MoveToMax(force);
                 return;

@@ -55,6 +55,14 @@ public class ScrollViewTests : SceneTest
         view.SetOffset(50);
         Frames(1);
         AssertWindow(texture.uvRect, camera.raycastRect, 490, 210, 790, 610);
+
+        // A slow move, each frame below the threshold: the steps add up until they pass it.
+        for (int offset = 60; offset <= 90; offset += 10)
+        {
+            view.SetOffset(offset);
+            Frames(1);
+        }
+        AssertWindow(texture.uvRect, camera.raycastRect, 490, 250, 790, 650);
     }
 
     private static void AssertWindow(Rect uv, Vector4 touch, float xMin, float yMin, float xMax, float yMax)

@@ -275,12 +275,12 @@ public class UIScrollViewSystem : MonoBehaviour
         mOriClipStartWordPos = mClipTrans.position;
 
         //--|开始检测三个Transform目标之间的位置关系是否正确|-------------------
-        Vector3 viewport = (mClipWidget).transform.position;
+        Vector3 viewport = mClipWidget.transform.position;
         viewport = mCamera.WorldToViewportPoint(viewport);
         Vector3 worldPos = mainCamera.ViewportToWorldPoint(viewport);
 
         //--|让target图片绘制在该出现的位置
-        (targetTexture.transform).position = new Vector3(worldPos.x, worldPos.y, UIRoot.list[0].transform.position.z);
+        targetTexture.transform.position = new Vector3(worldPos.x, worldPos.y, UIRoot.list[0].transform.position.z);
 
         //--|计算出来 Render Texture 在主UIRoot下会占据的一部分坐标 |-------------------
         panelCorners = UIRoot.list[0].GetComponent<UIPanel>().worldCorners;
@@ -970,7 +970,7 @@ public class UIScrollViewSystem : MonoBehaviour
     [DoNotToLua]
     public void Drag(Vector2 delta)
     {
-        Vector3 movePos = (Vector3)UICamera.currentTouch.pos;
+        Vector3 movePos = UICamera.currentTouch.pos;
         movePos = mCamera.ScreenToWorldPoint(movePos);
         movePos = mCameraTrans.InverseTransformPoint(movePos);
         Vector3 moveOffset = movePos - mLastPos;
@@ -1002,7 +1002,7 @@ public class UIScrollViewSystem : MonoBehaviour
         {
             mMoveSpeed = 0;
             mShouldMove = false;
-            mLastPos = (Vector3)UICamera.currentTouch.pos;
+            mLastPos = UICamera.currentTouch.pos;
             mLastPos = mCamera.ScreenToWorldPoint(mLastPos);
             mLastPos = mCameraTrans.InverseTransformPoint(mLastPos);
         }

@@ -602,11 +602,11 @@ public class UIScrollViewSystem : MonoBehaviour
     {
         if (movement == Movement.Horizontal)
         {
-            base.transform.localPosition = new Vector3(offset, 0, 0);
+            this.transform.localPosition = new Vector3(offset, 0, 0);
         }
         else
         {
-            base.transform.localPosition = new Vector3(0, offset, 0);
+            this.transform.localPosition = new Vector3(0, offset, 0);
         }
     }
 
